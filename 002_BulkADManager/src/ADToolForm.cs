@@ -42,6 +42,7 @@ namespace BulkADManager
 		private System.Windows.Forms.ToolStripMenuItem fileToolStripMenuItem;
 		private System.Windows.Forms.ToolStripMenuItem helpToolStripMenuItem;
 		private System.Windows.Forms.ToolStripMenuItem registerToolStripMenuItem;
+		private System.Windows.Forms.ToolStripMenuItem aboutToolStripMenuItem;
 		private System.Windows.Forms.ToolStripMenuItem closeToolStripMenuItem;
 		private System.Windows.Forms.StatusStrip statusStrip1;
 		private System.Windows.Forms.ToolStripProgressBar progressBar1;
@@ -50,6 +51,8 @@ namespace BulkADManager
 		private System.Windows.Forms.LinkLabel feedbackLink;
 
 		private int m_maxRows;
+		private DomainInfoForm m_domainInfoForm;
+		private ADManager m_ADManager;
 		private System.Windows.Forms.ToolStripStatusLabel toolStripStatusLabel1;
 
 		/// <summary>
@@ -94,6 +97,7 @@ namespace BulkADManager
 			this.closeToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
 			this.helpToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
 			this.registerToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.aboutToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
 			this.statusStrip1 = new System.Windows.Forms.StatusStrip();
 			this.progressBar1 = new System.Windows.Forms.ToolStripProgressBar();
 			this.PurchaseBtn = new System.Windows.Forms.Button();
@@ -269,7 +273,8 @@ namespace BulkADManager
 			// helpToolStripMenuItem
 			// 
 			this.helpToolStripMenuItem.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
-            this.registerToolStripMenuItem});
+            this.registerToolStripMenuItem,
+            this.aboutToolStripMenuItem});
 			this.helpToolStripMenuItem.Name = "helpToolStripMenuItem";
 			this.helpToolStripMenuItem.Size = new System.Drawing.Size(40, 20);
 			this.helpToolStripMenuItem.Text = "Help";
@@ -280,6 +285,13 @@ namespace BulkADManager
 			this.registerToolStripMenuItem.Size = new System.Drawing.Size(165, 22);
 			this.registerToolStripMenuItem.Text = "Register Product";
 			this.registerToolStripMenuItem.Click += new System.EventHandler(this.registerToolStripMenuItem_Click);
+			// 
+			// aboutToolStripMenuItem
+			// 
+			this.aboutToolStripMenuItem.Name = "aboutToolStripMenuItem";
+			this.aboutToolStripMenuItem.Size = new System.Drawing.Size(165, 22);
+			this.aboutToolStripMenuItem.Text = "About";
+			this.aboutToolStripMenuItem.Click += new System.EventHandler(this.AboutMenuItem_Click);
 			// 
 			// statusStrip1
 			// 
@@ -675,17 +687,17 @@ namespace BulkADManager
         {
             if (ComputersRBnt.Checked)
             {
-                return ADObjectsType.COMPUTERS;
+                return ADObjectsType.AD_COMPUTERS;
             }
             else if (ContactsRBtn.Checked)
             {
-                return ADObjectsType.CONTACTS;
+                return ADObjectsType.AD_CONTACTS;
             }
             else if (GroupsRBtn.Checked)
             {
-                return ADObjectsType.GROUPS;
+                return ADObjectsType.AD_GROUPS;
             }
-            return ADObjectsType.USERS;
+            return ADObjectsType.AD_USERS;
         }
 
 		/// <summary>

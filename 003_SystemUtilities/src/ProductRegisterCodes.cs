@@ -34,11 +34,11 @@ namespace SystemUtilities
 		{
 			// The two elapsed readings are taken around the lookup but never used, so the method
 			// returns only the lookup result.
-			TimeSpan ts1 = m_timer.Elapsed;
+			double ts1 = m_timer.Elapsed;
 
 			bool result = m_productGuids.ContainsKey(guidToCheck);
 
-			TimeSpan ts2 = m_timer.Elapsed;
+			double ts2 = m_timer.Elapsed;
 
 			return result;
 		}

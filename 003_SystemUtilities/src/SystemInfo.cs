@@ -445,9 +445,7 @@ namespace SystemUtilities
                     // UINT16 - array
                     if (mo.GetPropertyValue("PowerManagementCapabilities") != null)
                     {
-                        // The null check reads "PowerManagementCapabilities", but the logged value
-                        // is read under the name "PowerManagementCapabilities[]".
-                        logger.WriteToLog(LogLevel.LL_INFO, string.Format("PowerManagementCapabilities:\t\t{0}", mo.GetPropertyValue("PowerManagementCapabilities[]")));
+                        logger.WriteToLog(LogLevel.LL_INFO, string.Format("PowerManagementCapabilities:\t\t{0}", mo.GetPropertyValue("PowerManagementCapabilities")));
                     }
 
                     // BOOL value
