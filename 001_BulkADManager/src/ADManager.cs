@@ -272,19 +272,19 @@ namespace BulkADManager
             {
                 case ADObjectsType.AD_USERS:
                     {
-                        return "(&(objectClass=user)(!objectClass=computer)(!objectClass=contact)(!objectClass=group))";
+                        return "(&(objectClass=user)(!(objectClass=computer))(!(objectClass=contact))(!(objectClass=group)))";
                     }
                 case ADObjectsType.AD_CONTACTS:
                     {
-                        return "(&(!objectClass=user)(!objectClass=computer)(objectClass=contact)(!objectClass=group))";
+                        return "(&(!(objectClass=user))(!(objectClass=computer))(objectClass=contact)(!(objectClass=group)))";
                     }
                 case ADObjectsType.AD_GROUPS:
                     {
-                        return "(&(!objectClass=user)(!objectClass=computer)(!objectClass=contact)(objectClass=group))";
+                        return "(&(!(objectClass=user))(!(objectClass=computer))(!(objectClass=contact))(objectClass=group))";
                     }
                 case ADObjectsType.AD_COMPUTERS:
                     {
-                        return "(&(objectClass=user)(objectClass=computer)(!objectClass=contact)(!objectClass=group))";
+                        return "(&(objectClass=user)(objectClass=computer)(!(objectClass=contact))(!(objectClass=group)))";
                     }
                 default:
                     {
@@ -572,7 +572,7 @@ namespace BulkADManager
                                 else
                                 {
                                     // check if value needs modifiacation
-                                    if (valueToSet.Contains(DEAFULT_AD_FIELDS_SEPARATOR) ||
+                                    if (valueToSet.Contains(separator) ||
                                         valueToSet.Contains("\""))
                                     {
                                         valueToSet = ProcessADValue(valueToSet);
