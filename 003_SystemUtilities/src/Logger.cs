@@ -41,7 +41,7 @@ namespace SystemUtilities
 		/// </summary>
 		public void DumpAssemplyInformation()
 		{
-			Assembly assembly = Assembly.GetEntryAssembly() ?? Assembly.GetCallingAssembly();
+			Assembly assembly = Assembly.GetEntryAssembly();
 			AssemblyName assemblyName = assembly.GetName();
 			WriteToLog(LogLevel.INFO, string.Format("Assembly: {0}, version {1}, location '{2}'",
 				assemblyName.Name, assemblyName.Version, assembly.Location));
