@@ -25,7 +25,7 @@ sed -i "s|^\[global\]$|[global]\n\tinterfaces = lo\n\tbind interfaces only = yes
 CONF="--configfile=$DC_DIR/etc/smb.conf"
 
 # Sample objects: enough users that a trial export passes its 10-row limit, a computer, a group
-# with members and a contact.
+# with members and two contacts.
 for i in $(seq -w 1 10); do
 	samba-tool user create "user$i" "$DC_PASSWORD" --given-name="Given$i" --surname="Sur$i" \
 		--description="Sample user $i" --use-username-as-cn "$CONF" >/dev/null
@@ -34,6 +34,8 @@ samba-tool computer create WS01 "$CONF" >/dev/null
 samba-tool group add Sales "$CONF" >/dev/null
 samba-tool group addmembers Sales user01,user02 "$CONF" >/dev/null
 samba-tool contact create "John Contact" --given-name=John --surname=Contact "$CONF" >/dev/null
+# A cn that holds the comma separator; samba-tool needs it escaped.
+samba-tool contact create 'Roe\, Richard' --given-name=Richard --surname=Roe "$CONF" >/dev/null
 
 samba "$CONF"
 # Waits until port 389 answers a bind, which comes a little after it first accepts connections.

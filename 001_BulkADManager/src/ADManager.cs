@@ -562,7 +562,8 @@ namespace BulkADManager
                                 // replace the CN attribute for trial restrictions
 
                                 if (objectsCollection.licenseLimit != -1 &&
-                                    (line == "cn" || line == "name"))
+                                    (line == "cn" || line == "name") &&
+                                    searrchIndex >= objectsCollection.licenseLimit)
                                 {
                                     if (searrchIndex >= objectsCollection.licenseLimit)
                                     {

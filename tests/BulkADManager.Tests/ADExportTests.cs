@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using BulkADManager;
+using Microsoft.VisualBasic.FileIO;
 using Xunit;
 
 namespace BulkADManager.Tests
@@ -103,10 +104,22 @@ namespace BulkADManager.Tests
 		}
 
 		[Fact]
-		public void CommaFormatQuotesDistinguishedName()
+		public void CommaFormatQuotesValuesHoldingTheSeparator()
 		{
 			string[] lines = Export(ADObjectsType.AD_USERS, ",", Encoding.GetEncoding("windows-1251"), null);
 			Assert.Contains(lines, line => line.Contains(",\"CN=user01,CN=Users,DC=corp,DC=example\","));
+
+			// A trial export quotes cn and name before its limit too.
+			string[] contacts = Export(ADObjectsType.AD_CONTACTS, ",", Encoding.GetEncoding("windows-1251"), null);
+			string roe = Assert.Single(contacts, line => line.Contains("Richard"));
+			Assert.StartsWith("\"Roe, Richard\",", roe);
+			using (TextFieldParser parser = new TextFieldParser(new StringReader(string.Join("\n", contacts))))
+			{
+				parser.SetDelimiters(",");
+				int columns = parser.ReadFields().Length;
+				while (!parser.EndOfData)
+					Assert.Equal(columns, parser.ReadFields().Length);
+			}
 		}
 
 		[Fact]
