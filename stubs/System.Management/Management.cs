@@ -61,7 +61,6 @@ namespace System.Management
 				Hashtable properties = new Hashtable();
 				properties["Caption"] = ReadOsReleaseValue("PRETTY_NAME");
 				properties["OSArchitecture"] = Environment.Is64BitOperatingSystem ? "64-bit" : "32-bit";
-				properties["ServicePackMajorVersion"] = (ushort)0;
 				objects.Add(new ManagementObject(properties));
 			}
 			return new ManagementObjectCollection(objects);
