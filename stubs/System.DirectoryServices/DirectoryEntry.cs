@@ -1,6 +1,9 @@
 // A stand-in for Windows' ADSI (System.DirectoryServices) over Novell.Directory.Ldap: an entry is
 // a path and credentials; every use connects and binds anew.
 using System;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
 using Novell.Directory.Ldap;
 
 namespace System.DirectoryServices
@@ -64,7 +67,7 @@ namespace System.DirectoryServices
 				}
 				finally
 				{
-					connection.Disconnect();
+					Disconnect(connection);
 				}
 				return true;
 			}
@@ -92,9 +95,37 @@ namespace System.DirectoryServices
 			}
 			LdapConnection connection = new LdapConnection();
 			connection.Connect(host, port);
-			if (!string.IsNullOrEmpty(m_userName))
-				connection.Bind(LdapConnection.Ldap_V3, m_userName, m_password);
+			try
+			{
+				if (!string.IsNullOrEmpty(m_userName))
+					connection.Bind(LdapConnection.Ldap_V3, m_userName, m_password);
+			}
+			catch (Exception)
+			{
+				Disconnect(connection);
+				throw;
+			}
 			return connection;
+		}
+
+		/// <summary>
+		/// Ends a connection from Connect. Novell's Disconnect aborts the connection's reader thread,
+		/// and Mono 6.8 may end the whole process when that thread waits in a socket read (assertion
+		/// "is_ok (error)" creating ThreadAbortException). So the socket is shut first: the reader
+		/// then shuts the connection down itself and ends, and Disconnect has nothing left to abort.
+		/// </summary>
+		internal static void Disconnect(LdapConnection connection)
+		{
+			BindingFlags instance = BindingFlags.Instance | BindingFlags.NonPublic;
+			object conn = typeof(LdapConnection).GetField("conn", instance).GetValue(connection);
+			Thread reader = (Thread)conn.GetType().GetField("reader", instance).GetValue(conn);
+			TcpClient socket = (TcpClient)conn.GetType().GetField("socket", instance).GetValue(conn);
+			if (reader != null && socket != null)
+			{
+				socket.Client.Shutdown(SocketShutdown.Both);
+				reader.Join();
+			}
+			connection.Disconnect();
 		}
 
 		private static string DnsDomainOf(string distinguishedName)

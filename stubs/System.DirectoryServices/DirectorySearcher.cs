@@ -104,7 +104,7 @@ namespace System.DirectoryServices
 			}
 			finally
 			{
-				connection.Disconnect();
+				DirectoryEntry.Disconnect(connection);
 			}
 			return results;
 		}
