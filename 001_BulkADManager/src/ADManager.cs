@@ -565,10 +565,7 @@ namespace BulkADManager
                                     (line == "cn" || line == "name") &&
                                     searrchIndex >= objectsCollection.licenseLimit)
                                 {
-                                    if (searrchIndex >= objectsCollection.licenseLimit)
-                                    {
-                                        valueToSet = "Trial";
-                                    }
+                                    valueToSet = "Trial";
                                 }
                                 else
                                 {
