@@ -29,15 +29,16 @@ namespace BulkADManager
 		{
 			int i = 0;
 			string lineToParse = "";
+			StreamReader sr = null;
+			Hashtable tableToReturn = new Hashtable();
 			try
 			{
                 Encoding enc = Encoding.GetEncoding("windows-1251"); 
-				StreamReader sr = new StreamReader(filePath, enc);
+				sr = new StreamReader(filePath, enc);
 				if (sr == null)
 				{
 					throw new Exception("Could not open the file \"" + filePath + "\" for parsing.");
 				}
-				Hashtable tableToReturn = new Hashtable();
 				lineToParse = sr.ReadLine();
 				char delimiter = (char)';';
 				ArrayList propertiesNamesArray = new ArrayList();
@@ -104,7 +105,14 @@ namespace BulkADManager
 				m_logger.WriteToLog(LogLevel.ERROR, "Some error occurs during import operation!!! ", exc);
 				return false;
 			}
-			m_table.Add("name", new ArrayList());
+			finally
+			{
+				if (sr != null)
+				{
+					sr.Close();
+				}
+			}
+			m_table = tableToReturn;
 			return true;
 		}
 		#endregion
@@ -142,6 +150,11 @@ namespace BulkADManager
 				if (array[i].Contains("RALDERO_DELIMITER"))
 				{
 					array[i] = array[i].Replace("RALDERO_DELIMITER", delimiter.ToString());
+				}
+				if (array[i] == "RALDERO_QUOTER")
+				{
+					// An empty quoted field keeps its quotes, as every quoted field does.
+					array[i] = "\"\"";
 				}
 				if (array[i].Contains("RALDERO"))
 				{

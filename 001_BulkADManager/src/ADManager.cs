@@ -325,7 +325,6 @@ namespace BulkADManager
                 m_logger.WriteToLog(LogLevel.HIGH, "The Directory entity is invalid!!!");
                 return null;
             }
-            // time1 is taken but not used in the logged value.
             double time1 = m_timer.Elapsed;
             // create the ADObjects collection
             ADObjectCollection objectsCollection = new ADObjectCollection(objectType); 
@@ -381,7 +380,7 @@ namespace BulkADManager
             }
             double time2 = m_timer.Elapsed;
 
-            m_logger.WriteToLog(LogLevel.LOW, "Getting AD objects: time elapsed: " + string.Format("{0} sec", time2));
+            m_logger.WriteToLog(LogLevel.LOW, "Getting AD objects: time elapsed: " + string.Format("{0} sec", time2 - time1));
 
             return objectsCollection;
         }
@@ -452,10 +451,11 @@ namespace BulkADManager
 
         public bool SaveADObjects(ADObjectCollection objectsCollection, string filePath, string separator, Encoding encoding, IEventsHandler callbackHandler)
         {
+            StreamWriter output = null;
             try
             {
                 // trace the operation
-                m_logger.WriteToLog(LogLevel.LOW,string.Format("Save the AD objects into file '{0}', separator is '{1}', encoding is '{2}'", filePath, separator, encoding.ToString()));
+                m_logger.WriteToLog(LogLevel.LOW,string.Format("Save the AD objects into file '{0}', separator is '{1}', encoding is '{2}'", filePath, separator, encoding));
 
                 // check for valid input values
                 if (objectsCollection == null || objectsCollection.searchResult == null)
@@ -476,7 +476,7 @@ namespace BulkADManager
                 }
 
                 // Create the output file
-                StreamWriter output = new StreamWriter(filePath, false, encoding);
+                output = new StreamWriter(filePath, false, encoding);
                 if (output == null)
                 {
                     m_logger.WriteToLog(LogLevel.HIGH, 
@@ -598,13 +598,17 @@ namespace BulkADManager
                 // for a while - for measuring the save time
                 double time2 = m_timer.Elapsed;
                 m_logger.WriteToLog(LogLevel.LOW, 
-                    string.Format("Result saving: Number of objects: {0}, time elapsed: {1} sec", searrchIndex, time2));
+                    string.Format("Result saving: Number of objects: {0}, time elapsed: {1} sec", searrchIndex, time2 - time1));
             }
             catch (Exception e)
             {
-                // Any failure after the file opens returns false. The partly written file is left
-                // on disk.
+                // Any failure after the file opens returns false. The partly written file is
+                // closed and left on disk.
                 m_logger.WriteToLog(LogLevel.MAX,"An error occurred during the saving AD objects.", e);
+                if (output != null)
+                {
+                    output.Close();
+                }
                 return false;
             }
             return true;
@@ -913,6 +917,7 @@ namespace BulkADManager
             newADUser.CommitChanges ();
             newADUser.Invoke("SetPassword", new object[] { password });
             newADUser.CommitChanges();
+            newADUser.Close();
 
             return true;
         }
@@ -952,9 +957,9 @@ namespace BulkADManager
 
         public void RenameADObject(string server, string objectName, string password, string newName)
         {
-            // The selected domain is used both in the path and as the bind user name.
-            DirectoryEntry de = new DirectoryEntry("LDAP://" + server + "/" + m_selectedDomain,
-                                                   m_selectedDomain, password);
+            // The object is bound by its name on the server, as the manager's user.
+            DirectoryEntry de = new DirectoryEntry("LDAP://" + server + "/" + objectName,
+                                                   m_userName, password);
             de.Rename("CN=" + newName);
         }
 
@@ -981,13 +986,13 @@ namespace BulkADManager
             try
             {
                 DirectoryContext forestAndDomainContext = new DirectoryContext(DirectoryContextType.Domain,
-                                                                               m_selectedDomain);
+                                                                               friendlyDomainName);
                 Domain currentDomain = Domain.GetDomain(forestAndDomainContext);
                 guid = currentDomain.Name;
             }
             catch (DirectoryServicesCOMException e)
             {
-                guid = e.Message.ToString();
+                m_logger.WriteToLog(LogLevel.HIGH, "Could not find the domain " + friendlyDomainName + ". ", e);
             }
             return guid;
         }
@@ -1013,7 +1018,9 @@ namespace BulkADManager
             {
                 DirectoryEntry comp = sr.GetDirectoryEntry();
                 string name = comp.Name.ToString();
+                comp.Dispose();
             }
+            results.Dispose();
 
             return new ArrayList();
         }

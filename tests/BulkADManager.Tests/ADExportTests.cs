@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -41,7 +42,7 @@ namespace BulkADManager.Tests
 			try
 			{
 				Assert.True(manager.SaveADObjects(adResults, filePath, separator, encoding, handler));
-				return File.ReadAllLines(filePath, encoding);
+				return File.ReadAllLines(filePath, encoding ?? Encoding.GetEncoding("windows-1251"));
 			}
 			finally
 			{
@@ -119,6 +120,31 @@ namespace BulkADManager.Tests
 				int columns = parser.ReadFields().Length;
 				while (!parser.EndOfData)
 					Assert.Equal(columns, parser.ReadFields().Length);
+			}
+		}
+
+		[Fact]
+		public void DefaultEncodingExportImportsTwiceAndReleasesTheFile()
+		{
+			// A null encoding saves in windows-1251, which the import reads.
+			string[] lines = Export(ADObjectsType.AD_USERS, ";", null, null);
+			string filePath = Path.GetTempFileName();
+			try
+			{
+				File.WriteAllLines(filePath, lines, Encoding.GetEncoding("windows-1251"));
+				ADImportManager importer = new ADImportManager();
+				for (int import = 0; import < 2; import++)
+				{
+					Assert.True(importer.ImportADObjects(filePath));
+					Assert.Equal(lines.Length - 1, ((ArrayList)importer.m_table["adspath"]).Count);
+					Assert.Contains("user07", ((ArrayList)importer.m_table["samaccountname"]).Cast<string>());
+					// The import has closed the file.
+					new FileStream(filePath, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Close();
+				}
+			}
+			finally
+			{
+				File.Delete(filePath);
 			}
 		}
 
