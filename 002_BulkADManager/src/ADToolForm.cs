@@ -501,6 +501,7 @@ namespace BulkADManager
 
                     progressBar1.Style = ProgressBarStyle.Marquee;
                     toolStripStatusLabel1.Text = "Prepare the exporting ...";
+                    m_maxRows = 0;
 
 				
                     SaveSearchResultDelegate searchResultSaver = 
@@ -554,7 +555,7 @@ namespace BulkADManager
                 {
                     progressBar1.Style = ProgressBarStyle.Continuous;
                     // The bar maximum is set from the last progress count. When no item was
-                    // reported, m_maxRows is still 0 or holds the count from the previous export.
+                    // reported, m_maxRows is still 0.
                     progressBar1.Maximum = m_maxRows;
 
                     if (isSaveSuccess)
@@ -641,7 +642,8 @@ namespace BulkADManager
 
                     // A savedItemIndex of -1 together with a non-null path tells ProcessSaveResult
                     // this is the final report rather than a progress tick.
-                    Invoke(saveResultChecker, new object[] { -1, filePath, isSaved, "success" });
+                    Invoke(saveResultChecker, new object[] { -1, filePath, isSaved,
+                        isSaved ? "success" : "For additional information look at the log files." });
                 }
                 catch (Exception ex)
                 {
@@ -655,10 +657,8 @@ namespace BulkADManager
                         new ProcessSaveResultDelegate(ProcessSaveResult);
                     Invoke(saveResultChecker, new object[] { -1, filePath, false, ex.Message });
 
-                    // This label is written from the worker thread after the final Invoke, so it
-                    // runs off the UI thread and can overwrite the status text the final report
-                    // just set.
-                    toolStripStatusLabel1.Text = "";
+                    // The label is cleared on the UI thread, after the final report.
+                    Invoke(new MethodInvoker(delegate { toolStripStatusLabel1.Text = ""; }));
                     m_logger.WriteToLog(SystemUtilities.LogLevel.NORMAL, "An error was occurred! ", ex);
                     Console.WriteLine(ex.Message.ToString());
                 }
