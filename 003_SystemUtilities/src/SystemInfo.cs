@@ -208,6 +208,8 @@ namespace SystemUtilities
                 // instead of reading as false.
                 m_isMashineInDomain = (bool)mo.GetPropertyValue("PartOfDomain");
             }
+            result.Dispose();
+            searcher.Dispose();
 
             {
                 // This is the identity of the running process, which can differ from the WMI
@@ -547,6 +549,8 @@ namespace SystemUtilities
                         logger.WriteToLog(LogLevel.LL_INFO, string.Format("Workgroup:\t\t{0}", mo.GetPropertyValue("Workgroup")));
                     }
                 }
+                result.Dispose();
+                searcher.Dispose();
             }
             catch(Exception ex)
             {
@@ -625,7 +629,8 @@ namespace SystemUtilities
         
             try
             {
-                foreach(ManagementObject mo in searcher.Get())
+                ManagementObjectCollection result = searcher.Get();
+                foreach(ManagementObject mo in result)
                 {
                     // Caption
                     object oCaption = mo.GetPropertyValue("Caption");
@@ -695,11 +700,13 @@ namespace SystemUtilities
                         }
                     }
                 }
+                result.Dispose();
             }
             catch (Exception)
             {
 
             }
+            searcher.Dispose();
             
             // The legacy name already carries its own service pack suffix, so it is used only when
             // WMI gave nothing.
@@ -765,13 +772,16 @@ namespace SystemUtilities
                             else
                                 OSName = "XP";
                             break;
-                        // Any 6.x version other than 6.0 maps to "7", including later versions
-                        // that report 6.2 or 6.3.
+                        // 6.1 is 7, 6.2 is 8 and 6.3 is 8.1.
                         case 6:
                             if (vs.Minor == 0)
                                 OSName = "Vista";
-                            else
+                            else if (vs.Minor == 1)
                                 OSName = "7";
+                            else if (vs.Minor == 2)
+                                OSName = "8";
+                            else if (vs.Minor == 3)
+                                OSName = "8.1";
                             break;
                     }
                     break;

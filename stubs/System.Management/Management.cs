@@ -29,7 +29,7 @@ namespace System.Management
 		public string ClassName { get; private set; }
 	}
 
-	public class ManagementObjectSearcher
+	public class ManagementObjectSearcher : IDisposable
 	{
 		private SelectQuery m_query;
 
@@ -84,6 +84,13 @@ namespace System.Management
 			return dot > 0 ? hostName.Substring(dot + 1) : "WORKGROUP";
 		}
 
+		/// <summary>
+		/// Nothing to release: the stand-in holds no WMI connection.
+		/// </summary>
+		public void Dispose()
+		{
+		}
+
 		private static string ReadOsReleaseValue(string key)
 		{
 			if (!File.Exists("/etc/os-release"))
@@ -97,7 +104,7 @@ namespace System.Management
 		}
 	}
 
-	public class ManagementObjectCollection : IEnumerable
+	public class ManagementObjectCollection : IEnumerable, IDisposable
 	{
 		private ArrayList m_objects;
 
@@ -109,6 +116,13 @@ namespace System.Management
 		public IEnumerator GetEnumerator()
 		{
 			return m_objects.GetEnumerator();
+		}
+
+		/// <summary>
+		/// Nothing to release: the stand-in holds no WMI enumerator.
+		/// </summary>
+		public void Dispose()
+		{
 		}
 	}
 
