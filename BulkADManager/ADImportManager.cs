@@ -89,7 +89,7 @@ namespace BulkADManager
 				{
 					throw new Exception("The adspath array is empty.");
 				}
-                AdsPathParser.RetriveAdsPathPart(adPathArray[0].ToString(), AdsPathParser.ADS_FORMAT_ENUM.ADS_FORMAT_X500);
+                AdsPathParser.RetrieveAdsPathPart(adPathArray[0].ToString(), AdsPathParser.ADS_FORMAT_ENUM.ADS_FORMAT_X500);
 				int iObjectsCount = adPathArray.Count;
 				for (i = 0; i < iObjectsCount; i++)
 				{

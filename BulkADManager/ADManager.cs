@@ -12,7 +12,7 @@ namespace BulkADManager
 {
 	public class ADManager
     {
-        private const string DEAFULT_AD_FIELDS_SEPARATOR = ";";
+        private const string DEFAULT_AD_FIELDS_SEPARATOR = ";";
 
         /// <summary>
         /// hard coded constant for page size of AD search operation
@@ -124,7 +124,7 @@ namespace BulkADManager
             }
             // A machine outside a domain is only logged. Initialization still goes on and may fail
             // in the try below.
-            if (!m_systemInfo.isMashineInDomain)
+            if (!m_systemInfo.isMachineInDomain)
             {
                 m_logger.WriteToLog(LogLevel.HIGH, "Could not initialize manager. The machine is NOT included in any domain!!!");
             }
@@ -413,11 +413,11 @@ namespace BulkADManager
             if (result != null)
             {
                 // get the origin
-                DirectoryEntry properties = result.GetDirectoryEntry();
+                DirectoryEntry entry = result.GetDirectoryEntry();
                 ArrayList propertiesNames = new ArrayList();
                 // This returns null when no object of the type exists or the search fails, and
                 // never an empty list.
-                foreach (string mbrName in properties.Properties.PropertyNames)
+                foreach (string mbrName in entry.Properties.PropertyNames)
                 {
                     propertiesNames.Add(mbrName);
                 }
@@ -437,7 +437,7 @@ namespace BulkADManager
 
         public bool SaveADObjects(ADObjectCollection ADCollection, string filePath, IEventsHandler callbackHandler)
         {
-            return SaveADObjects(ADCollection, filePath, DEAFULT_AD_FIELDS_SEPARATOR, callbackHandler);
+            return SaveADObjects(ADCollection, filePath, DEFAULT_AD_FIELDS_SEPARATOR, callbackHandler);
         }
 
 
@@ -982,19 +982,19 @@ namespace BulkADManager
             DirectorySearcher searcher = new DirectorySearcher(entry);                        
             SearchResultCollection allUsers = searcher.FindAll();
             
-            string guid = null;
+            string domainName = null;
             try
             {
                 DirectoryContext forestAndDomainContext = new DirectoryContext(DirectoryContextType.Domain,
                                                                                friendlyDomainName);
                 Domain currentDomain = Domain.GetDomain(forestAndDomainContext);
-                guid = currentDomain.Name;
+                domainName = currentDomain.Name;
             }
             catch (DirectoryServicesCOMException e)
             {
                 m_logger.WriteToLog(LogLevel.HIGH, "Could not find the domain " + friendlyDomainName + ". ", e);
             }
-            return guid;
+            return domainName;
         }
 
         public ArrayList Groups()

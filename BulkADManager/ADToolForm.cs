@@ -26,7 +26,7 @@ namespace BulkADManager
 		/// Required designer variable.
 		/// </summary>
 		private System.ComponentModel.IContainer components;
-		private System.Windows.Forms.RadioButton ComputersRBnt;
+		private System.Windows.Forms.RadioButton ComputersRBtn;
 		private System.Windows.Forms.RadioButton ContactsRBtn;
 		private System.Windows.Forms.RadioButton GroupsRBtn;
 		private System.Windows.Forms.GroupBox groupBox1;
@@ -79,7 +79,7 @@ namespace BulkADManager
 		{
 			this.components = new System.ComponentModel.Container();
 			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(ADToolForm));
-			this.ComputersRBnt = new System.Windows.Forms.RadioButton();
+			this.ComputersRBtn = new System.Windows.Forms.RadioButton();
 			this.ContactsRBtn = new System.Windows.Forms.RadioButton();
 			this.GroupsRBtn = new System.Windows.Forms.RadioButton();
 			this.groupBox1 = new System.Windows.Forms.GroupBox();
@@ -108,17 +108,17 @@ namespace BulkADManager
 			this.statusStrip1.SuspendLayout();
 			this.SuspendLayout();
 			// 
-			// ComputersRBnt
+			// ComputersRBtn
 			// 
-			this.ComputersRBnt.AutoSize = true;
-			this.ComputersRBnt.Checked = true;
-			this.ComputersRBnt.Location = new System.Drawing.Point(6, 40);
-			this.ComputersRBnt.Name = "ComputersRBnt";
-			this.ComputersRBnt.Size = new System.Drawing.Size(75, 17);
-			this.ComputersRBnt.TabIndex = 1;
-			this.ComputersRBnt.TabStop = true;
-			this.ComputersRBnt.Text = "Computers";
-			this.ComputersRBnt.UseVisualStyleBackColor = true;
+			this.ComputersRBtn.AutoSize = true;
+			this.ComputersRBtn.Checked = true;
+			this.ComputersRBtn.Location = new System.Drawing.Point(6, 40);
+			this.ComputersRBtn.Name = "ComputersRBtn";
+			this.ComputersRBtn.Size = new System.Drawing.Size(75, 17);
+			this.ComputersRBtn.TabIndex = 1;
+			this.ComputersRBtn.TabStop = true;
+			this.ComputersRBtn.Text = "Computers";
+			this.ComputersRBtn.UseVisualStyleBackColor = true;
 			// 
 			// ContactsRBtn
 			// 
@@ -150,7 +150,7 @@ namespace BulkADManager
 			this.groupBox1.Controls.Add(this.UsersRBtn);
 			this.groupBox1.Controls.Add(this.ContactsRBtn);
 			this.groupBox1.Controls.Add(this.GroupsRBtn);
-			this.groupBox1.Controls.Add(this.ComputersRBnt);
+			this.groupBox1.Controls.Add(this.ComputersRBtn);
 			this.groupBox1.Location = new System.Drawing.Point(12, 31);
 			this.groupBox1.Name = "groupBox1";
 			this.groupBox1.Size = new System.Drawing.Size(375, 109);
@@ -400,7 +400,7 @@ namespace BulkADManager
             m_registrationManager		= new SystemUtilities.RegistrationManager(m_productGuid, 
 				m_purchaseLink);
 
-            m_logger.DumpAssemplyInformation();
+            m_logger.DumpAssemblyInformation();
             SystemUtilities.SystemInfo.DumpSystemInfo(m_logger);
 
             m_myTimer.Tick	+= new EventHandler(TimerEventProcessor);
@@ -414,7 +414,7 @@ namespace BulkADManager
 		/// </summary>
 		private string GetSaveDialogTitle()
 		{
-			if (ComputersRBnt.Checked)
+			if (ComputersRBtn.Checked)
 				return "computers";
 			
 			if (ContactsRBtn.Checked)
@@ -676,7 +676,7 @@ namespace BulkADManager
         {
             // Enable or disable all radiobuttons, export button and domain link
             UsersRBtn.Enabled = enable;
-            ComputersRBnt.Enabled = enable;
+            ComputersRBtn.Enabled = enable;
             GroupsRBtn.Enabled = enable;
             ContactsRBtn.Enabled = enable;
             ExportBtn.Enabled = enable;
@@ -685,7 +685,7 @@ namespace BulkADManager
 
         private ADObjectsType GetCheckedADType()
         {
-            if (ComputersRBnt.Checked)
+            if (ComputersRBtn.Checked)
             {
                 return ADObjectsType.AD_COMPUTERS;
             }

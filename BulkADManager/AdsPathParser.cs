@@ -13,7 +13,7 @@ namespace BulkADManager
 		/// <summary>
 		/// ADS_FORMAT_X500 gives the path in X.500 form, LDAP://server/DN.
 		/// </summary>
-		public static string RetriveAdsPathPart(string adsPath, ADS_FORMAT_ENUM format)
+		public static string RetrieveAdsPathPart(string adsPath, ADS_FORMAT_ENUM format)
 		{
 			string path = adsPath.Trim();
 			int providerEnd = path.IndexOf("://");

@@ -195,7 +195,7 @@ namespace BulkADManager
 			{
 				if (m_needAskDomainInfo)
 				{
-					if (!m_systemInfo.isMashineInDomain)
+					if (!m_systemInfo.isMachineInDomain)
 					{
 						MessageBox.Show(this, "Your machine is not in any domain. Please specify the additional information about domain you want to join.", "Error!!!", MessageBoxButtons.OK, MessageBoxIcon.Error);
 						m_needAskDomainInfo = false;

@@ -41,7 +41,7 @@ namespace BulkADManager
 		/// </summary>
 		private void RetrieveDomainInfo()
 		{
-			if (m_initialized || !m_systemInfo.isMashineInDomain)
+			if (m_initialized || !m_systemInfo.isMachineInDomain)
 				return;
 			DomainNameComboBox.DataSource = ADManager.GetAllDomains();
             UserNameEditBox.Text = m_systemInfo.runAsUserNameOnly;

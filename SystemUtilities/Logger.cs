@@ -39,7 +39,7 @@ namespace SystemUtilities
 		/// <summary>
 		/// Logs the name, version and location of the program's assembly.
 		/// </summary>
-		public void DumpAssemplyInformation()
+		public void DumpAssemblyInformation()
 		{
 			Assembly assembly = Assembly.GetEntryAssembly();
 			AssemblyName assemblyName = assembly.GetName();

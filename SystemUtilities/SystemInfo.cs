@@ -118,9 +118,9 @@ namespace SystemUtilities
         /// This is set only from Win32_ComputerSystem.PartOfDomain in CollectLocalComputerInfo. It
         /// decides whether GetDomainInfo runs at all.
         /// </summary>
-        private bool                       m_isMashineInDomain = false;
+        private bool                       m_isMachineInDomain = false;
         // Domain info.
-        // Will be retrieved if m_isMashineInDomain is 'true'
+        // Will be retrieved if m_isMachineInDomain is 'true'
         DOMAIN_CONTROLLER_INFO             m_DCInfo = null;
         /// <summary>
         /// Additional information about domain controller.
@@ -146,9 +146,9 @@ namespace SystemUtilities
         private string                     m_userName = "";
 
         /// <summary>
-        /// If the mashine in Active Directory Domain
+        /// If the machine is in an Active Directory domain
         /// </summary>
-        public bool isMashineInDomain { get { return m_isMashineInDomain; } }
+        public bool isMachineInDomain { get { return m_isMachineInDomain; } }
 
         /// <summary>
         /// This is the WindowsIdentity name, usually in Domain\User form, filled in for every
@@ -182,7 +182,7 @@ namespace SystemUtilities
 
         /// <summary>
         /// The domain fields must be filled before GetDomainInfo runs, because it reads
-        /// m_currentDomain and is called only when m_isMashineInDomain is true.
+        /// m_currentDomain and is called only when m_isMachineInDomain is true.
         /// </summary>
         private void CollectLocalComputerInfo()
         {
@@ -206,7 +206,7 @@ namespace SystemUtilities
 
                 // The cast assumes PartOfDomain is a non-null boolean. A null value would throw
                 // instead of reading as false.
-                m_isMashineInDomain = (bool)mo.GetPropertyValue("PartOfDomain");
+                m_isMachineInDomain = (bool)mo.GetPropertyValue("PartOfDomain");
             }
             result.Dispose();
             searcher.Dispose();
@@ -229,7 +229,7 @@ namespace SystemUtilities
 
             // On a workgroup machine m_DCInfo stays null, which is why domainControllerInfo may be
             // null.
-            if ( m_isMashineInDomain ) 
+            if ( m_isMachineInDomain ) 
             {
                 // Try get additional information about domain controller
                 m_DCInfo = GetDomainInfo();
