@@ -40,7 +40,7 @@ namespace BulkADManager
 					throw new Exception("Could not open the file \"" + filePath + "\" for parsing.");
 				}
 				lineToParse = sr.ReadLine();
-				char delimiter = (char)';';
+				char delimiter = ';';
 				ArrayList propertiesNamesArray = new ArrayList();
 				if (!FillADObjectPropertyNames(lineToParse, ref propertiesNamesArray, ref delimiter))
 				{

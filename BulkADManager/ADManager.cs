@@ -1017,7 +1017,7 @@ namespace BulkADManager
             foreach (SearchResult sr in results)
             {
                 DirectoryEntry comp = sr.GetDirectoryEntry();
-                string name = comp.Name.ToString();
+                string name = comp.Name;
                 comp.Dispose();
             }
             results.Dispose();

@@ -515,8 +515,8 @@ namespace BulkADManager
                 {
                     m_logger.WriteToLog(SystemUtilities.LogLevel.ERROR,
                                         "Something is wrong. Maybe the machine is not in domain. ", ex);
-                    Console.WriteLine(ex.Message.ToString());
-                    MessageBox.Show(this, ex.Message.ToString() + " Make sure the current machine is in some domain.", 
+                    Console.WriteLine(ex.Message);
+                    MessageBox.Show(this, ex.Message + " Make sure the current machine is in some domain.", 
                                     "Error!!!", MessageBoxButtons.OK, MessageBoxIcon.Error);
 
                     // On failure the domain dialog is forced on the next export, and the manager
@@ -660,7 +660,7 @@ namespace BulkADManager
                     // The label is cleared on the UI thread, after the final report.
                     Invoke(new MethodInvoker(delegate { toolStripStatusLabel1.Text = ""; }));
                     m_logger.WriteToLog(SystemUtilities.LogLevel.NORMAL, "An error was occurred! ", ex);
-                    Console.WriteLine(ex.Message.ToString());
+                    Console.WriteLine(ex.Message);
                 }
 				finally {
 					if ((adResults != null) && (adResults.searchResult != null))

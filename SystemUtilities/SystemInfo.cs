@@ -801,8 +801,8 @@ namespace SystemUtilities
 
             // This treats null, empty and a single space as "no service pack". Otherwise it
             // returns the text with a leading space, ready to append.
-            if (sp != null && sp.ToString() != "" && sp.ToString() != " ")
-                return " " + sp.ToString();
+            if (sp != null && sp != "" && sp != " ")
+                return " " + sp;
 
             return "";
         }
