@@ -188,7 +188,7 @@ namespace BulkADManager
         {
             // There is one list per object type, indexed by the ADObjectsType value cast to int,
             // so those values must lie in 0..3. The lists are rebuilt on every init.
-            for(int propertyArrayIndex = 0; propertyArrayIndex < 4; propertyArrayIndex++)
+            for(int propertyArrayIndex = 0; propertyArrayIndex < m_propertiesNames.Length; propertyArrayIndex++)
             {
                 m_propertiesNames[propertyArrayIndex] = new ArrayList();     
             }

@@ -53,13 +53,13 @@ namespace BulkADManager
 
 		private void UserPasswordEditBox_KeyDown(object sender, KeyEventArgs e)
 		{
-			// 27 is Escape and 13 is Enter. Enter submits only from the password box; the other
-			// boxes share this handler for Escape.
-			if (e.KeyValue == 27)
+			// Enter submits only from the password box; the other boxes share this handler for
+			// Escape.
+			if (e.KeyCode == Keys.Escape)
 			{
 				CancelBtn_Click(sender, e);
 			}
-			else if (e.KeyValue == 13 && sender == UserPasswordEditBox)
+			else if (e.KeyCode == Keys.Enter && sender == UserPasswordEditBox)
 			{
 				OkBtn_Click(sender, e);
 			}
